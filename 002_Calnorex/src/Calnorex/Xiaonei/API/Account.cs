@@ -62,7 +62,7 @@ namespace Calnorex.Xiaonei.API
             String tempPath = Email;
             if (!Directory.Exists(tempPath))
                 Directory.CreateDirectory(tempPath);
-            return Email + "\\" + str;
+            return Path.Combine(Email, str);
         }
 
         public void Login()

@@ -1,21 +1,15 @@
 namespace Calnorex.Xiaonei.API.Model
 {
-    public class Dog
+    public partial class Dog
     {
-        public string dogId { get; set; }
+        /// <summary>
+        /// The dog's id under its other name; reads and writes myId.
+        /// </summary>
+        public string dogId { get { return myId; } set { myId = value; } }
 
-        public string hostId { get; set; }
-
-        public string dogName { get; set; }
-
-        public string hostName { get; set; }
-
-        public Dog(string hostId, string dogId, string dogName, string hostName)
-        {
-            this.hostId = hostId;
-            this.dogId = dogId;
-            this.dogName = dogName;
-            this.hostName = hostName;
-        }
+        /// <summary>
+        /// The dog's name under its other name; reads and writes myName.
+        /// </summary>
+        public string dogName { get { return myName; } set { myName = value; } }
     }
 }

@@ -6,7 +6,7 @@ using System;
 
 namespace Calnorex.Xiaonei.API.Model
 {
-   public class Dog
+   public partial class Dog
     {
        /// <summary>
        /// 初始构造
