@@ -252,6 +252,15 @@ namespace StandIn
             return data.users.FirstOrDefault(u => u.spots.Any(s => s.car == carId));
         }
 
+        /// <summary>
+        /// Frees whichever spot holds the car.
+        /// </summary>
+        void Unpark(string carId)
+        {
+            foreach (Spot s in data.users.SelectMany(u => u.spots).Where(s => s.car == carId))
+                s.car = null;
+        }
+
         string Cars(User me)
         {
             StringBuilder sb = new StringBuilder();
@@ -311,8 +320,7 @@ namespace StandIn
             Car car = me.cars.FirstOrDefault(c => c.id == carId);
             if (car == null || Get(form, "carOwnerGameId") != me.hostid)
                 return Page(me.name, "<p>参数错误</p>");
-            foreach (Spot s in data.users.SelectMany(u => u.spots).Where(s => s.car == car.id))
-                s.car = null;
+            Unpark(car.id);
             spot.car = car.id;
             return Page(me.name, "<p>你的" + car.name + "停在了" + guest.name + "的" + spot.kind + "车位</p>");
         }
@@ -325,8 +333,7 @@ namespace StandIn
             if (confirm != "确定")
                 return Page(me.name, "<form method=\"post\"><input type=\"submit\" name=\"confirm\" value=\"确定\"/></form>");
             me.cars.Remove(car);
-            foreach (Spot s in data.users.SelectMany(u => u.spots).Where(s => s.car == car.id))
-                s.car = null;
+            Unpark(car.id);
             return Page(me.name, "<p>你卖掉了" + car.name + "</p>");
         }
 
