@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Text;
 using System.Threading;
 using Calnorex.Xiaonei.API;
@@ -22,6 +23,8 @@ namespace Calnorex.Tests
 
             account.LoginWap();
             Assert.True(account.MobileOnline);
+
+            Assert.Equal("孙七", LogIn("sun+qi@example.com", "sq&7=+%1").info.Name);
         }
 
         [Fact]
@@ -58,6 +61,21 @@ namespace Calnorex.Tests
                 Catcher.Processed -= processed;
                 Catcher.Finished -= finished;
             }
+
+            Catcher reused = new Catcher("http://www.xiaonei.com/profile.do?id=200000002", account);
+            for (int n = 0; n < 4; n++)
+                reused.GetContent();
+            bool dropped = false;
+            EventHandler dropOnce = (s, e) => { if (s == reused && !dropped) { dropped = true; throw new WebException("connection dropped"); } };
+            Catcher.Started += dropOnce;
+            try
+            {
+                Assert.Contains("<title>校内 - 李四</title>", reused.GetContent());
+            }
+            finally
+            {
+                Catcher.Started -= dropOnce;
+            }
         }
 
         [Fact]
@@ -71,6 +89,16 @@ namespace Calnorex.Tests
 
             Assert.Equal(new[] { "http://www.xiaonei.com/profile.do?id=200000001" }, asked);
             Assert.Contains("<title>校内 - 张三</title>", page);
+
+            Account stranger = new Account("lisi@example.com", "wrong");
+            int times = 0;
+            stranger.CheckCodeRequired += (s, e) => times++;
+            Exception error = null;
+            Thread visit = new Thread(() => { try { stranger.Visit("http://www.xiaonei.com/profile.do?id=200000001"); } catch (Exception e) { error = e; } }) { IsBackground = true };
+            visit.Start();
+            Assert.True(visit.Join(10000), "Visit never gave up");
+            Assert.IsType<InvalidOperationException>(error);
+            Assert.Equal(4, times);
         }
 
         [Fact]
@@ -93,6 +121,7 @@ namespace Calnorex.Tests
             Assert.Equal("http://www.xiaonei.com/profile.do?id=200000001", newer.Single().Url);
             Assert.Contains("李四 给张三留言了", newer[0].Content);
             Assert.Equal(new[] { 3, 1 }, batches);
+            Assert.Empty(LogIn("sun+qi@example.com", "sq&7=+%1").Feed.GetLastest());
         }
 
         [Fact]

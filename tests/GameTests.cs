@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
@@ -26,6 +27,7 @@ namespace Calnorex.Tests
 
             Assert.Contains("你安慰了李四，现在的心情:70", Home(account, pets[0].Value).Comfort("1"));
             Assert.Contains("你欺负了李四，现在的心情:60", Home(account, pets[0].Value).Abuse("2"));
+            Assert.Empty(LogIn("wangwu@example.com", "ww123456").Friend.GetFriendPetIDs());
         }
 
         [Fact]
@@ -44,6 +46,9 @@ namespace Calnorex.Tests
             Assert.DoesNotContain("只给你看", Home(wang, "200000002").VisitHome());
             Assert.Contains("张三: 只给你看 (悄悄话)", Home(li, "200000002").VisitHome());
 
+            string twoForms = "<form id=\"search\"><input name=\"q\" value=\"李\"/></form><form id=\"commentPostForm\"><input name=\"id\" value=\"200000002\"/></form>";
+            Assert.Equal("body=hi&id=200000002&", Catcher.GetFormData(twoForms, "//form[@id='commentPostForm']", new Dictionary<string, string> { { "body", "hi" } }));
+
             home.GetFriends();
             Assert.Equal(new[] { "200000001 张三 北京大学", "200000003 王五 北京大学", "200000004 赵六 复旦大学" },
                 home.FriendHomes.Select(f => f.Info.Hostid + " " + f.Info.Name + " " + f.Info.NetWork));
@@ -57,6 +62,7 @@ namespace Calnorex.Tests
             Assert.Equal(FriendHome.LeaveMessageStatus.TooQuick, home.DoLeaveMessage("再见", false));
             Thread.Sleep(1100);
             Assert.Equal(FriendHome.LeaveMessageStatus.Same, home.DoLeaveMessage("你好", false));
+            Assert.Throws<NullReferenceException>(() => Home(LogIn(), "209999999").DoLeaveMessage("你好", false));
         }
 
         [Fact]

@@ -8,6 +8,16 @@ namespace Calnorex.Tests
 {
     public class TaskTests
     {
+        /// <summary>
+        /// Whether another thread can still add a task, that is whether the list lock was let go.
+        /// </summary>
+        static bool AddsFromAnotherThread(TaskSheduler sheduler)
+        {
+            Thread adder = new Thread(() => sheduler.AddTask(new DelegateTask(() => { }, DateTime.Now.AddMinutes(1)))) { IsBackground = true };
+            adder.Start();
+            return adder.Join(2000);
+        }
+
         [Fact]
         public void ScheduleRunsDueTasksEarliestFirstWithTheirEvents()
         {
@@ -75,6 +85,12 @@ namespace Calnorex.Tests
 
             Assert.Null(sheduler.NextTast);
             Assert.False(ran);
+
+            DelegateTask third = new DelegateTask(() => { }, DateTime.Now.AddMinutes(1), "third");
+            sheduler.AddTask(third);
+            sheduler.TaskRemoved += (s, e) => { throw new InvalidOperationException("subscriber failed"); };
+            Assert.Throws<InvalidOperationException>(() => sheduler.RemoveTask(third.ID));
+            Assert.True(AddsFromAnotherThread(sheduler));
         }
 
         [Fact]
@@ -94,6 +110,12 @@ namespace Calnorex.Tests
             sheduler.CancelTask(task.ID);
             Assert.Equal(new[] { "task canceled", "sheduler canceled later" }, seen);
             Assert.Empty(sheduler.Tasks);
+
+            DelegateTask other = new DelegateTask(() => { }, DateTime.Now.AddMinutes(1), "other");
+            sheduler.AddTask(other);
+            sheduler.TaskRemoved += (s, e) => { throw new InvalidOperationException("subscriber failed"); };
+            Assert.Throws<InvalidOperationException>(() => sheduler.CancelTask(other.ID));
+            Assert.True(AddsFromAnotherThread(sheduler));
         }
 
         [Fact]

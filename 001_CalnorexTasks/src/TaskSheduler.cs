@@ -80,11 +80,14 @@ namespace Calnorex.Tasks
         {
             get
             {
-                // Reads the list without taking the lock.
-                if (Tasks.Count > 0)
-                    return Tasks[0];
-                else
-                    return null;
+                // Holds the lock so the timer thread cannot remove the last task between the two reads.
+                lock (tasks)
+                {
+                    if (Tasks.Count > 0)
+                        return Tasks[0];
+                    else
+                        return null;
+                }
             }
         }
         #endregion
@@ -171,18 +174,24 @@ namespace Calnorex.Tasks
         {
             //lock tasks
             Monitor.Enter(tasks);
-            // Linear scan because the list is keyed by time then ID, not by ID alone.
-            for (int i = 0; i < tasks.Count; i++)
+            try
             {
-                if (id == Tasks[i].ID)
+                // Linear scan because the list is keyed by time then ID, not by ID alone.
+                for (int i = 0; i < tasks.Count; i++)
                 {
-                    // The break is required: removal shifts later entries down, so continuing
-                    // would skip one and index past a shrunk count.
-                    RemoveTask(Tasks[i]);
-                    break;
+                    if (id == Tasks[i].ID)
+                    {
+                        // The break is required: removal shifts later entries down, so continuing
+                        // would skip one and index past a shrunk count.
+                        RemoveTask(Tasks[i]);
+                        break;
+                    }
                 }
             }
-            Monitor.Exit(tasks);
+            finally
+            {
+                Monitor.Exit(tasks);
+            }
         }
 
         /// <summary>
@@ -194,16 +203,22 @@ namespace Calnorex.Tasks
             Task task = null;
 
             Monitor.Enter(tasks);
-            for (int i = 0; i < tasks.Count; i++)
+            try
             {
-                if (id == Tasks[i].ID)
+                for (int i = 0; i < tasks.Count; i++)
                 {
-                    task = Tasks[i];
-                    RemoveTask(task);
-                    break;
+                    if (id == Tasks[i].ID)
+                    {
+                        task = Tasks[i];
+                        RemoveTask(task);
+                        break;
+                    }
                 }
             }
-            Monitor.Exit(tasks);
+            finally
+            {
+                Monitor.Exit(tasks);
+            }
             // Searches again for the same ID; after the removal above this finds nothing and
             // raises no event.
             RemoveTask(id);

@@ -69,7 +69,7 @@ namespace Calnorex.Xiaonei.API
         {
             Catcher catcher = new Catcher("http://login.xiaonei.com/Login.do", cookieContainer);
             string content = catcher.GetContent(string.Format("email={0}&password={1}&autoLogin=true",
-                Email, Password));
+                Uri.EscapeDataString(Email), Uri.EscapeDataString(Password)));
             CookieCollection cc = cookieContainer.GetCookies(new Uri("http://login.xiaonei.com/"));
 
             try
@@ -93,7 +93,7 @@ namespace Calnorex.Xiaonei.API
         {
             Catcher catcher = new Catcher("http://m.xiaonei.com/whome.do", cookieContainer);
             String content = catcher.GetContent(string.Format("email={0}&password={1}&autoLogin=true",
-                Email, Password));
+                Uri.EscapeDataString(Email), Uri.EscapeDataString(Password)));
             MobileOnline = true;
         }
         protected void OnCheckCodeRequired(CommonEventArgs<string> e)
@@ -107,11 +107,12 @@ namespace Calnorex.Xiaonei.API
         public string Visit(string url, string data)
         {
             string content;
+            int tries = 0;
             do
             {
                 Catcher catcher = new Catcher(url, this);
                 content = catcher.GetContent(data);
-            } while (!Check(content, url));
+            } while (!Check(content, url, ++tries));
             return content;
         }
         public string VisitWithoutCheckCode(string url)
@@ -124,22 +125,24 @@ namespace Calnorex.Xiaonei.API
         public string Visit(string url)
         {
             string content;
+            int tries = 0;
             do
             {
                 Catcher catcher = new Catcher(url, this);
                 content = catcher.GetContent();
-            } while (!Check(content, url));
+            } while (!Check(content, url, ++tries));
             return content;
         }
 
         public string Visit(string url, string data, string referer)
         {
             string content;
+            int tries = 0;
             do
             {
                 Catcher catcher = new Catcher(url, this);
                 content = catcher.GetContent(data, referer);
-            } while (!Check(content, url));
+            } while (!Check(content, url, ++tries));
             return content;
         }
         public string Visit(string content, string formPath, string url, Dictionary<string, string> data, string referer)
@@ -148,13 +151,18 @@ namespace Calnorex.Xiaonei.API
             string result = catcher.GetContent(Catcher.GetFormData(content, formPath, data), referer);
             return result;
         }
-        private bool Check(string content, string url)
+        /// <summary>
+        /// False to fetch again; a login page on the fifth try throws instead of asking again.
+        /// </summary>
+        private bool Check(string content, string url, int tries)
         {
             Regex registerRegex = new Regex(@"(用来登录网站、收激活信、不会公开。|<title>校内 - 登录</title>)");
 
             bool bl = !registerRegex.IsMatch(content);
             if (!bl)
             {
+                if (tries >= 5)
+                    throw new InvalidOperationException("Still asked to log in after 5 tries: " + url);
                 OnCheckCodeRequired(new CommonEventArgs<string>(url));
             }
             else

@@ -142,10 +142,12 @@ namespace Calnorex.Xiaonei.API
                     stream.Close();
                     webResponse.Close();
                 }
-                i++;
+                i = 0;
             }
             catch (Exception ex)
             {
+                if (ex is WebException && ((WebException)ex).Response != null)
+                    ((WebException)ex).Response.Close();
                 //处理HTTP连接重试
                 i++;
                 if (i < 5)
@@ -170,7 +172,7 @@ namespace Calnorex.Xiaonei.API
 
             HtmlNode loginFormNode = doc.DocumentNode.SelectSingleNode(formPath);
 
-            HtmlNodeCollection loginFormDataNodes = loginFormNode.SelectNodes("//input[@name and @value]");
+            HtmlNodeCollection loginFormDataNodes = loginFormNode.SelectNodes("descendant::input[@name and @value]") ?? new HtmlNodeCollection(loginFormNode);
 
             foreach (HtmlNode loginFormDataPair in loginFormDataNodes)
             {
@@ -255,10 +257,12 @@ namespace Calnorex.Xiaonei.API
                     stream.Close();
                     webResponse.Close();
                 }
-                i++;
+                i = 0;
             }
             catch (Exception ex)
             {
+                if (ex is WebException && ((WebException)ex).Response != null)
+                    ((WebException)ex).Response.Close();
                 //处理HTTP连接重试
                 i++;
                 if (i < 5)
@@ -339,10 +343,12 @@ namespace Calnorex.Xiaonei.API
                     webResponse.Close();
                 }
 
-                i++;
+                i = 0;
             }
             catch (Exception ex)
             {
+                if (ex is WebException && ((WebException)ex).Response != null)
+                    ((WebException)ex).Response.Close();
                 //处理HTTP连接重试
                 i++;
                 if (i < 5)

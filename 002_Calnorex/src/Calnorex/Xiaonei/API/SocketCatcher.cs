@@ -18,6 +18,7 @@ namespace Calnorex.Xiaonei.API
             }
             catch
             {
+                socket.Close();
                 throw new ArgumentException("Cannot connect to server!");
             }
         }
@@ -25,7 +26,6 @@ namespace Calnorex.Xiaonei.API
         public string getContent(byte[] postData)
         {
             string content = "";
-            StreamWriter writer = new StreamWriter("c:\\2.swf", false, Encoding.UTF8, 1024);
             try
             {
                 socket.Send(postData, postData.Length, SocketFlags.None);
@@ -37,20 +37,23 @@ namespace Calnorex.Xiaonei.API
             try
             {
                 byte[] buffer = new byte[1024];
+                Decoder decoder = Encoding.UTF8.GetDecoder();
+                char[] chars = new char[Encoding.UTF8.GetMaxCharCount(buffer.Length)];
                 int count = 0;
                 while (true)
                 {
                     count = socket.Receive(buffer, buffer.Length, SocketFlags.None);
                     if (count <= 0)
                         break;
-                    content += Encoding.UTF8.GetString(buffer, 0, count);
+                    content += new string(chars, 0, decoder.GetChars(buffer, 0, count, chars, 0));
                 }
             }
             catch
             {
                 throw new ArgumentException("Get Data Error!");
             }
-            writer.Write(content.Substring(3));
+            StreamWriter writer = new StreamWriter(Path.Combine(Path.GetTempPath(), "2.swf"), false, Encoding.UTF8, 1024);
+            writer.Write(content.Length > 3 ? content.Substring(3) : string.Empty);
             writer.Close();
             return content;
         }

@@ -57,7 +57,7 @@ namespace Calnorex.Xiaonei.API.CarPark
             HtmlDocument doc0 = new HtmlDocument(); 
             doc0.LoadHtml(result);              
             HtmlNode node0 = doc0.DocumentNode; 
-            HtmlNodeCollection array = node0.SelectNodes("//div[@class='pager']"); 
+            HtmlNodeCollection array = node0.SelectNodes("//div[@class='pager']") ?? new HtmlNodeCollection(node0); 
             // The loop stops one short of the last pager div, so the final div on the page is
             // never read as a car.
             for (int i = 0; i < array.Count - 1; i++)

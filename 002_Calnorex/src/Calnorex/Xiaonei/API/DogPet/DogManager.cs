@@ -26,7 +26,8 @@ namespace Calnorex.Xiaonei.API.DogPet
             // Cutting at the text between objects, instead of parsing the JSON, leaves one dog's
             // fields in each piece.
             string[] HUngryDOG = DOGids.Replace("},{", "#").Split('#');
-            // Dogs is only appended to, so a second call adds the same hungry dogs again.
+            // Each call refills Dogs, so a second call lists only the dogs still hungry.
+            Dogs.Clear();
             for (int i = 0; i < HUngryDOG.Length; i++)
             {
                 if (HUngryDOG[i].IndexOf("\"dog_hungry\":true") != -1)

@@ -42,7 +42,7 @@ namespace Calnorex.Xiaonei.API.FeedRetrieve
             
             HtmlAgilityPack.HtmlDocument doc = new HtmlAgilityPack.HtmlDocument();
             doc.LoadHtml(html);
-            HtmlAgilityPack.HtmlNodeCollection headlines= doc.DocumentNode.SelectNodes(@"//div[@class='headline']");            
+            HtmlAgilityPack.HtmlNodeCollection headlines= doc.DocumentNode.SelectNodes(@"//div[@class='headline']") ?? new HtmlAgilityPack.HtmlNodeCollection(doc.DocumentNode);            
             List<Model.FeedItem> list = new List<Model.FeedItem>();
             foreach (var node in headlines)
             {

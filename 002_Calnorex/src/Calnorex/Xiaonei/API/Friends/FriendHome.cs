@@ -43,8 +43,8 @@ namespace Calnorex.Xiaonei.API.Friends
             catch
             {
                 account.Login();
+                throw;
             }
-            return string.Empty;
         }
 
         public LeaveMessageStatus DoLeaveMessage(string message, bool whisper)
@@ -88,7 +88,9 @@ namespace Calnorex.Xiaonei.API.Friends
             Regex nameRegex = new Regex(@"([\u4e00-\u9fa5]+)[^\u4e00-\u9fa5]*?");
             if (nodes == null)
             {
-                account.Login();
+                // Only an empty first page means a lost session; a later one ends the list.
+                if (page == 0)
+                    account.Login();
                 return;
             }
             foreach (HtmlNode node in nodes)

@@ -32,7 +32,9 @@ namespace Calnorex.Xiaonei.API.Friends
             hd.LoadHtml(content);
 
             HtmlNode root = hd.DocumentNode.SelectSingleNode("//ul[@class='helotlist']");
-            var selectedNodes = root.SelectNodes("descendant::a[@class='bold']");
+            if (root == null)
+                return new CommonItem[0];
+            var selectedNodes = root.SelectNodes("descendant::a[@class='bold']") ?? new HtmlNodeCollection(root);
 
             CommonItem[] ids = new CommonItem[selectedNodes.Count];
             for (int i = 0; i < selectedNodes.Count; i++)
