@@ -35,7 +35,7 @@ namespace Calnorex.Tasks
         #region Public properties
 
         /// <summary>
-        /// Gets or sets the Time that the AppProcess is schedudled to begin execution
+        /// Gets or sets the Time that the task is schedudled to begin execution
         /// </summary>
         public DateTime InvokeTime { get; set; }
 
@@ -45,7 +45,7 @@ namespace Calnorex.Tasks
         public string Name { get; set; }
 
         /// <summary>
-        /// Gets the unique ID for this AppProcess
+        /// Gets the unique ID for this task
         /// </summary>
         public Guid ID { get; set; }
         #endregion
@@ -53,12 +53,12 @@ namespace Calnorex.Tasks
         #region Event Handlers
 
         /// <summary>
-        /// Raised whenever this AppProcess is started
+        /// Raised whenever this task is started
         /// </summary>
         public event EventHandler Started;
 
         /// <summary>
-        /// Raised when this AppProcess has been completed
+        /// Raised when this task has been completed
         /// </summary>
         public event EventHandler Finished;
 
@@ -126,7 +126,7 @@ namespace Calnorex.Tasks
 
         #region Constructors
         /// <summary>
-        /// Initializes a new anonymous AppProcess for immediate shedduling.
+        /// Initializes a new anonymous task for immediate shedduling.
         /// </summary>
         public Task()
             : this(DateTime.Now, null)
@@ -151,7 +151,7 @@ namespace Calnorex.Tasks
 
         #region Invokation
         /// <summary>
-        /// Invokes the AppProcess's Method property.  This event handles all of the notifications of 
+        /// Invokes the task's InvokeMethod.  This event handles all of the notifications of 
         /// the several lifecycle events.
         /// </summary>
         public void Invoke()
