@@ -59,18 +59,17 @@ namespace Calnorex.Xiaonei.API
         /// <returns></returns>
         public string AccountPath(string str)
         {
-            String tempPath = Email;
-            if (!Directory.Exists(tempPath))
-                Directory.CreateDirectory(tempPath);
+            if (!Directory.Exists(Email))
+                Directory.CreateDirectory(Email);
             return Path.Combine(Email, str);
         }
 
         public void Login()
         {
-            Catcher catcher = new Catcher("http://login.xiaonei.com/Login.do", cookieContainer);
+            Catcher catcher = new Catcher(Global.URL_LOGINPAGE, cookieContainer);
             string content = catcher.GetContent(string.Format("email={0}&password={1}&autoLogin=true",
                 Uri.EscapeDataString(Email), Uri.EscapeDataString(Password)));
-            CookieCollection cc = cookieContainer.GetCookies(new Uri("http://login.xiaonei.com/"));
+            CookieCollection cc = cookieContainer.GetCookies(new Uri(Global.URL_LOGINHOST));
 
             try
             {
@@ -91,8 +90,8 @@ namespace Calnorex.Xiaonei.API
         }
         public void LoginWap()
         {
-            Catcher catcher = new Catcher("http://m.xiaonei.com/whome.do", cookieContainer);
-            String content = catcher.GetContent(string.Format("email={0}&password={1}&autoLogin=true",
+            Catcher catcher = new Catcher(Global.URL_LOGINWAPPAGE, cookieContainer);
+            catcher.GetContent(string.Format("email={0}&password={1}&autoLogin=true",
                 Uri.EscapeDataString(Email), Uri.EscapeDataString(Password)));
             MobileOnline = true;
         }
@@ -118,8 +117,7 @@ namespace Calnorex.Xiaonei.API
         public string VisitWithoutCheckCode(string url)
         {
             Catcher catcher = new Catcher(url, this);
-            string content = catcher.GetContent();
-            return content;
+            return catcher.GetContent();
         }
 
         public string Visit(string url)
@@ -148,8 +146,7 @@ namespace Calnorex.Xiaonei.API
         public string Visit(string content, string formPath, string url, Dictionary<string, string> data, string referer)
         {
             Catcher catcher = new Catcher(url, this);
-            string result = catcher.GetContent(Catcher.GetFormData(content, formPath, data), referer);
-            return result;
+            return catcher.GetContent(Catcher.GetFormData(content, formPath, data), referer);
         }
         /// <summary>
         /// False to fetch again; a login page on the fifth try throws instead of asking again.
@@ -158,8 +155,8 @@ namespace Calnorex.Xiaonei.API
         {
             Regex registerRegex = new Regex(@"(用来登录网站、收激活信、不会公开。|<title>校内 - 登录</title>)");
 
-            bool bl = !registerRegex.IsMatch(content);
-            if (!bl)
+            bool done = !registerRegex.IsMatch(content);
+            if (!done)
             {
                 if (tries >= 5)
                     throw new InvalidOperationException("Still asked to log in after 5 tries: " + url);
@@ -167,28 +164,26 @@ namespace Calnorex.Xiaonei.API
             }
             else
             {
-                bl = !Regex.IsMatch(content, "校内 - 请等待...");
-                if (!bl)
+                done = !Regex.IsMatch(content, "校内 - 请等待...");
+                if (!done)
                 {
                     Thread.Sleep(1000);
                 }
             }
-            return bl;
+            return done;
         }
 
         public byte[] VisitBytes(string url, string data, string referer)
         {
             Catcher catcher = new Catcher(url, this);
-            byte[] bytes = catcher.GetBytesContent(data, referer);
-            return bytes;
+            return catcher.GetBytesContent(data, referer);
         }
 
 
         public string VisitWithoutCheckCode(string url, string data)
         {
             Catcher catcher = new Catcher(url, this);
-            string result = catcher.GetContent(data);
-            return result;
+            return catcher.GetContent(data);
         }
     }
 }

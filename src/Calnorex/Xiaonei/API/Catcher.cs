@@ -31,7 +31,7 @@ namespace Calnorex.Xiaonei.API
 
         private CookieContainer cookieContainer;
 
-        private int i;
+        private int retries;
 
         private void OnStarted()
         {
@@ -62,7 +62,7 @@ namespace Calnorex.Xiaonei.API
             this.url = url;
             this.encoding = encoding;
             this.cookieContainer = cookieContainer;
-            i = 0;
+            retries = 0;
         }
 
         public Catcher(string url, CookieContainer cookieContainer)
@@ -142,17 +142,17 @@ namespace Calnorex.Xiaonei.API
                     stream.Close();
                     webResponse.Close();
                 }
-                i = 0;
+                retries = 0;
             }
             catch (Exception ex)
             {
                 if (ex is WebException && ((WebException)ex).Response != null)
                     ((WebException)ex).Response.Close();
                 //处理HTTP连接重试
-                i++;
-                if (i < 5)
+                retries++;
+                if (retries < 5)
                 {
-                    System.Threading.Thread.Sleep(500);
+                    Thread.Sleep(Global.Visit_SPAN);
                     str = GetContent();
                 }
                 else
@@ -257,17 +257,17 @@ namespace Calnorex.Xiaonei.API
                     stream.Close();
                     webResponse.Close();
                 }
-                i = 0;
+                retries = 0;
             }
             catch (Exception ex)
             {
                 if (ex is WebException && ((WebException)ex).Response != null)
                     ((WebException)ex).Response.Close();
                 //处理HTTP连接重试
-                i++;
-                if (i < 5)
+                retries++;
+                if (retries < 5)
                 {
-                    System.Threading.Thread.Sleep(500);
+                    Thread.Sleep(Global.Visit_SPAN);
                     str = GetContent(data, referer);
                 }
                 else
@@ -343,17 +343,17 @@ namespace Calnorex.Xiaonei.API
                     webResponse.Close();
                 }
 
-                i = 0;
+                retries = 0;
             }
             catch (Exception ex)
             {
                 if (ex is WebException && ((WebException)ex).Response != null)
                     ((WebException)ex).Response.Close();
                 //处理HTTP连接重试
-                i++;
-                if (i < 5)
+                retries++;
+                if (retries < 5)
                 {
-                    System.Threading.Thread.Sleep(500);
+                    Thread.Sleep(Global.Visit_SPAN);
                     output = GetBytesContent(data, referer);
                     return output;
                 }

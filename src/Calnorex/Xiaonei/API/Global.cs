@@ -69,24 +69,23 @@ namespace Calnorex.Xiaonei.API
 
         public static string GetEmotionLine(int n)
         {
-            int k = EMOTIONS.Length;
-            int l = Convert.ToInt32(n * (0.5 * Global.RANDOM.NextDouble()));
+            int length = Convert.ToInt32(n * (0.5 * RANDOM.NextDouble()));
             StringBuilder sb = new StringBuilder();
             sb.AppendLine();
-            int i = 0;
+            int lineLength = 0;
             do
             {
-                string w = EMOTIONS[RANDOM.Next(k)];
-                i += w.Length;
-                sb.Append(w);
+                string emotion = EMOTIONS[RANDOM.Next(EMOTIONS.Length)];
+                lineLength += emotion.Length;
+                sb.Append(emotion);
 
-                if (i > 50)
+                if (lineLength > 50)
                 {
-                    i = 0;
+                    lineLength = 0;
                     sb.AppendLine();
                 }
             }
-            while (sb.Length < l);
+            while (sb.Length < length);
 
 
             sb.AppendLine();
