@@ -53,26 +53,26 @@ namespace Calnorex.Xiaonei.API.CarPark
         /// </summary>
         public void GetCarIDs()
         {
-            string result = Acct.Visit("http://mapp.xiaonei.com/carpark/getcars.do");              
-            HtmlDocument doc0 = new HtmlDocument(); 
-            doc0.LoadHtml(result);              
-            HtmlNode node0 = doc0.DocumentNode; 
-            HtmlNodeCollection array = node0.SelectNodes("//div[@class='pager']") ?? new HtmlNodeCollection(node0); 
+            string result = Acct.Visit(Global.URL_GETCAR);              
+            HtmlDocument doc = new HtmlDocument(); 
+            doc.LoadHtml(result);              
+            HtmlNode root = doc.DocumentNode; 
+            HtmlNodeCollection divs = root.SelectNodes("//div[@class='pager']") ?? new HtmlNodeCollection(root); 
             // The loop stops one short of the last pager div, so the final div on the page is
             // never read as a car.
-            for (int i = 0; i < array.Count - 1; i++)
+            for (int i = 0; i < divs.Count - 1; i++)
             {
                 // The spot owner's name is the CJK text between 在 and 的 in the fourth child; the
                 // range 一-龥 covers the common CJK ideographs.
-                Regex reg2 = new Regex("在([一-龥]+)的");                                                    
-                Match m2 = reg2.Match(array[i].ChildNodes[3].InnerText);                                       
+                Regex ownerRegex = new Regex("在([一-龥]+)的");                                                    
+                Match owner = ownerRegex.Match(divs[i].ChildNodes[3].InnerText);                                       
                 // The car id is the first eight characters left after removing the sell path from
                 // the second child's href.
-                Cars.Add(new Model.Car(array[i].ChildNodes[0].InnerText,
-                                       array[i].ChildNodes[1].Attributes["href"].Value.Replace("/carpark/sellcar.do?id=", string.Empty).Substring(0, 8),
-                                       m2.Groups[1].Value));
+                Cars.Add(new Model.Car(divs[i].ChildNodes[0].InnerText,
+                                       divs[i].ChildNodes[1].Attributes["href"].Value.Replace("/carpark/sellcar.do?id=", string.Empty).Substring(0, 8),
+                                       owner.Groups[1].Value));
                 if (this.HasGet != null)
-                    this.HasGet(this, new HasGetEventArgs(string.Format(" {0} 停于 {1} 的车位", array[i].ChildNodes[0].InnerText, m2.Groups[1].Value)));
+                    this.HasGet(this, new HasGetEventArgs(string.Format(" {0} 停于 {1} 的车位", divs[i].ChildNodes[0].InnerText, owner.Groups[1].Value)));
             }
         }
 
@@ -81,16 +81,16 @@ namespace Calnorex.Xiaonei.API.CarPark
         /// </summary>
         public void GetPosIDs(Model.Person person)
         {
-            string result = Acct.Visit("http://mapp.xiaonei.com/carpark/home.do", "id=" + person.Hostid);
-            HtmlDocument doc0 = new HtmlDocument();
-            doc0.LoadHtml(result);
-            HtmlNode node0 = doc0.DocumentNode;
-            HtmlNodeCollection array = node0.SelectNodes("//div[@class='sec']");
+            string result = Acct.Visit(Global.URL_CARPARK_HOME, "id=" + person.Hostid);
+            HtmlDocument doc = new HtmlDocument();
+            doc.LoadHtml(result);
+            HtmlNode root = doc.DocumentNode;
+            HtmlNodeCollection divs = root.SelectNodes("//div[@class='sec']");
 
             // The third sec div holds the park. Each private spot marked free yields its
             // eight-digit parkid, and every match is added as a Pos owned by this person.
             Regex reg = new Regex("(私家车位:空闲[\\S]{3} [\\S]+parkid=(?<parkid>[\\d]{8}))");
-            MatchCollection mc  = reg.Matches(array[2].InnerHtml);
+            MatchCollection mc  = reg.Matches(divs[2].InnerHtml);
             for (int i = 0; i < mc.Count; i++)
             {
                 this.Poses.Add(new Model.Pos(person,mc[i].Groups["parkid"].Value));
@@ -105,16 +105,16 @@ namespace Calnorex.Xiaonei.API.CarPark
         /// </summary>
         public void GetFreePosIDs(Model.Person person)
         {
-                string result = Acct.Visit("http://mapp.xiaonei.com/carpark/home.do", "id=" + person.Hostid);
-                HtmlDocument doc0 = new HtmlDocument();
-                doc0.LoadHtml(result);
-                HtmlNode node0 = doc0.DocumentNode;
-                HtmlNodeCollection array = node0.SelectNodes("//div[@class='sec']");
+                string result = Acct.Visit(Global.URL_CARPARK_HOME, "id=" + person.Hostid);
+                HtmlDocument doc = new HtmlDocument();
+                doc.LoadHtml(result);
+                HtmlNode root = doc.DocumentNode;
+                HtmlNodeCollection divs = root.SelectNodes("//div[@class='sec']");
 
                 // Same scan as GetPosIDs but for free spots, filling FreePoses; the progress
                 // message is the same text.
                 Regex reg = new Regex("(免费车位:空闲[\\S]{3} [\\S]+parkid=(?<parkid>[\\d]{8}))");
-                MatchCollection mc = reg.Matches(array[2].InnerHtml);
+                MatchCollection mc = reg.Matches(divs[2].InnerHtml);
                 for (int i = 0; i < mc.Count; i++)
                 {
                     this.FreePoses.Add(new Model.Pos(person, mc[i].Groups["parkid"].Value));
@@ -135,28 +135,28 @@ namespace Calnorex.Xiaonei.API.CarPark
         /// </summary>
         public void GetFriendID(int page)
         {
-            string result = Acct.Visit("http://mapp.xiaonei.com/carpark/friends.do", "curpage="+page.ToString());
+            string result = Acct.Visit(Global.URL_CARPARK_FRIENDS, "curpage="+page.ToString());
 
-            HtmlDocument doc0 = new HtmlDocument();
-            doc0.LoadHtml(result);
-            HtmlNode node0 = doc0.DocumentNode;
-            HtmlNodeCollection array = node0.SelectNodes("//div[@class='pager']"); //取出所有这个属性的div
+            HtmlDocument doc = new HtmlDocument();
+            doc.LoadHtml(result);
+            HtmlNode root = doc.DocumentNode;
+            HtmlNodeCollection divs = root.SelectNodes("//div[@class='pager']"); //取出所有这个属性的div
 
-            if (array != null)
+            if (divs != null)
             {
-                for (int i = 0; i < array.Count; i++)
+                for (int i = 0; i < divs.Count; i++)
                 {
                     // An entry is kept only when its first child is a link and is the div's only
                     // child. The id is the nine characters after the home path.
-                    if (array[i].ChildNodes[0].Attributes["href"] != null && array[i].ChildNodes.Count == 1)
+                    if (divs[i].ChildNodes[0].Attributes["href"] != null && divs[i].ChildNodes.Count == 1)
                     {
-                        this.friends.Add(new Model.Person() { Name = array[i].ChildNodes[0].InnerText, Hostid = array[i].ChildNodes[0].Attributes["href"].Value.Replace("/carpark/home.do?id=", string.Empty).Substring(0, 9) });
+                        this.friends.Add(new Model.Person() { Name = divs[i].ChildNodes[0].InnerText, Hostid = divs[i].ChildNodes[0].Attributes["href"].Value.Replace("/carpark/home.do?id=", string.Empty).Substring(0, 9) });
                     }
 
                 }
             }
 
-            if (array != null && array.Count > 1)
+            if (divs != null && divs.Count > 1)
             {
                 GetFriendID(page + 1);
             }
@@ -168,27 +168,27 @@ namespace Calnorex.Xiaonei.API.CarPark
         }
         public void GetAllFriendID(int page)
         {
-            string result = Acct.Visit("http://mapp.xiaonei.com/carpark/friends.do", "curpage=" + page.ToString());
+            string result = Acct.Visit(Global.URL_CARPARK_FRIENDS, "curpage=" + page.ToString());
 
-            HtmlDocument doc0 = new HtmlDocument();
-            doc0.LoadHtml(result);
-            HtmlNode node0 = doc0.DocumentNode;
-            HtmlNodeCollection array = node0.SelectNodes("//div[@class='pager']"); //取出所有这个属性的div
+            HtmlDocument doc = new HtmlDocument();
+            doc.LoadHtml(result);
+            HtmlNode root = doc.DocumentNode;
+            HtmlNodeCollection divs = root.SelectNodes("//div[@class='pager']"); //取出所有这个属性的div
 
-            if (array != null)
+            if (divs != null)
             {
-                for (int i = 0; i < array.Count; i++)
+                for (int i = 0; i < divs.Count; i++)
                 {
                     // Unlike GetFriendID, any pager div whose first child is a link is kept,
                     // whatever else it contains.
-                    if (array[i].ChildNodes[0].Attributes["href"] != null)
+                    if (divs[i].ChildNodes[0].Attributes["href"] != null)
                     {
-                        this.AllFriends.Add(new Model.Person() { Name = array[i].ChildNodes[0].InnerText, Hostid = array[i].ChildNodes[0].Attributes["href"].Value.Replace("/carpark/home.do?id=", string.Empty).Substring(0, 9) });
+                        this.AllFriends.Add(new Model.Person() { Name = divs[i].ChildNodes[0].InnerText, Hostid = divs[i].ChildNodes[0].Attributes["href"].Value.Replace("/carpark/home.do?id=", string.Empty).Substring(0, 9) });
                     }
                 }
             }
 
-            if (array != null && array.Count > 1)
+            if (divs != null && divs.Count > 1)
             {
                 GetAllFriendID(page + 1);
             }
@@ -233,21 +233,19 @@ namespace Calnorex.Xiaonei.API.CarPark
         /// <summary>
         /// 泊车
         /// </summary>
-        /// <param name="carID">你要泊的车的汽车ID</param>
-        /// <param name="posID">你要停的车位的重要ID</param>
-        public string ParkCar(Model.Car carID, Model.Pos posID)
+        /// <param name="car">你要泊的车</param>
+        /// <param name="pos">你要停的车位</param>
+        public string ParkCar(Model.Car car, Model.Pos pos)
         {
 
             // Parking takes two requests. The first parking page carries carOwnerGameId, and the
             // second must echo it along with the car id in the body. If no id is found, an empty
             // value is sent.
-            string tempPostStr1 = Acct.Visit("http://mapp.xiaonei.com/carpark/home.do?op=parking&guestId=" + posID.Host.Hostid + "&parkid=" + posID.PosID);
+            string parkingPage = Acct.Visit("http://mapp.xiaonei.com/carpark/home.do?op=parking&guestId=" + pos.Host.Hostid + "&parkid=" + pos.PosID);
             Regex reg = new Regex("carOwnerGameId=([\\d]+?)&");
-            Match m = reg.Match(tempPostStr1);
-            string Str1 = m.Groups[1].Value;
-            string tempPostStr2 = Acct.Visit("http://mapp.xiaonei.com/carpark/home.do?op=parking&guestId=" + posID.Host.Hostid + "&parkid=" + posID.PosID + "&carOwnerGameId=" + Str1, "car=" + carID.CarID);
-
-            return tempPostStr2;
+            Match m = reg.Match(parkingPage);
+            string carOwnerGameId = m.Groups[1].Value;
+            return Acct.Visit("http://mapp.xiaonei.com/carpark/home.do?op=parking&guestId=" + pos.Host.Hostid + "&parkid=" + pos.PosID + "&carOwnerGameId=" + carOwnerGameId, "car=" + car.CarID);
         }
 
         /// <summary>
@@ -255,12 +253,12 @@ namespace Calnorex.Xiaonei.API.CarPark
         /// </summary>
         public string GetMyParkLot()
         {
-            string result = Acct.Visit("http://mapp.xiaonei.com/carpark/home.do");
-            HtmlDocument doc0 = new HtmlDocument();
-            doc0.LoadHtml(result);
-            HtmlNode node0 = doc0.DocumentNode;
-            HtmlNodeCollection array = node0.SelectNodes("//div[@class='sec']");           //取出所有这个属性的div
-            StringBuilder ParkException = new StringBuilder();
+            string result = Acct.Visit(Global.URL_CARPARK_HOME);
+            HtmlDocument doc = new HtmlDocument();
+            doc.LoadHtml(result);
+            HtmlNode root = doc.DocumentNode;
+            HtmlNodeCollection divs = root.SelectNodes("//div[@class='sec']");           //取出所有这个属性的div
+            StringBuilder parkText = new StringBuilder();
             int i = 0;
             string str;
             // Empty child texts become line breaks and the others are joined directly. Any other
@@ -270,19 +268,18 @@ namespace Calnorex.Xiaonei.API.CarPark
             {
                 while (true)                            
                 {
-                    str = array[2].ChildNodes[i++].InnerText;
+                    str = divs[2].ChildNodes[i++].InnerText;
                     if (str == "")
-                        ParkException.AppendLine();
+                        parkText.AppendLine();
                     else
-                        ParkException.Append(str);
+                        parkText.Append(str);
                 }
             }
             catch
             {
             }
             // Removes the ticket-link word and the separators from the joined text.
-            str = ParkException.ToString().Replace("贴条", string.Empty).Replace(" | ", string.Empty);
-            return str;
+            return parkText.ToString().Replace("贴条", string.Empty).Replace(" | ", string.Empty);
         }
 
         /// <summary>
@@ -294,9 +291,7 @@ namespace Calnorex.Xiaonei.API.CarPark
         {
             // Posts the confirmation field that the sell page expects and returns the reply
             // unparsed.
-            string result = Acct.Visit("http://mapp.xiaonei.com/carpark/sellcar.do?id=" + CarID, "confirm=确定");
-
-            return result;
+            return Acct.Visit("http://mapp.xiaonei.com/carpark/sellcar.do?id=" + CarID, "confirm=确定");
         }
 
         public delegate void HasGetEventHandler(object sender, HasGetEventArgs e);
