@@ -22,30 +22,30 @@ namespace Calnorex.Xiaonei.API.DogPet
         /// </summary>
         public void GetDogIds()
         {
-            string DOGids = Acct.Visit("http://dog.xiaonei.com/hall.do?method=friendsJSON&id=" + Acct.info.Hostid);
+            string json = Acct.Visit(Global.URL_DOG_GETDOGS + Acct.info.Hostid);
             // Cutting at the text between objects, instead of parsing the JSON, leaves one dog's
             // fields in each piece.
-            string[] HUngryDOG = DOGids.Replace("},{", "#").Split('#');
+            string[] dogEntries = json.Replace("},{", "#").Split('#');
             // Each call refills Dogs, so a second call lists only the dogs still hungry.
             Dogs.Clear();
-            for (int i = 0; i < HUngryDOG.Length; i++)
+            for (int i = 0; i < dogEntries.Length; i++)
             {
-                if (HUngryDOG[i].IndexOf("\"dog_hungry\":true") != -1)
+                if (dogEntries[i].IndexOf("\"dog_hungry\":true") != -1)
                 {
                     // Ids are matched by exact length: seven digits for the dog and nine for the
                     // owner. A failed match yields an empty string.
-                    Regex reg1 = new Regex("dog_id\":([\\d]{7})");
-                    Match g1 = reg1.Match(HUngryDOG[i]);
-                    Regex reg3 = new Regex("owner_id\":([\\d]{9})");
-                    Match g3 = reg3.Match(HUngryDOG[i]);
+                    Regex idRegex = new Regex("dog_id\":([\\d]{7})");
+                    Match id = idRegex.Match(dogEntries[i]);
+                    Regex ownerIdRegex = new Regex("owner_id\":([\\d]{9})");
+                    Match ownerId = ownerIdRegex.Match(dogEntries[i]);
 
-                    Regex reg4 = new Regex("dog_name\":\"([\\S]+?)\"");
-                    Match g4 = reg4.Match(HUngryDOG[i]);
+                    Regex nameRegex = new Regex("dog_name\":\"([\\S]+?)\"");
+                    Match name = nameRegex.Match(dogEntries[i]);
 
-                    Regex reg5 = new Regex("owner_name\":\"([\\S]+?)\"");
-                    Match g5 = reg5.Match(HUngryDOG[i]);
+                    Regex ownerNameRegex = new Regex("owner_name\":\"([\\S]+?)\"");
+                    Match ownerName = ownerNameRegex.Match(dogEntries[i]);
 
-                    Dogs.Add(new Model.Dog(g1.Groups[1].Value, g3.Groups[1].Value, DogManager.U2S(g4.Groups[1].Value), DogManager.U2S(g5.Groups[1].Value)));
+                    Dogs.Add(new Model.Dog(id.Groups[1].Value, ownerId.Groups[1].Value, U2S(name.Groups[1].Value), U2S(ownerName.Groups[1].Value)));
                 }
             }
         }
@@ -57,8 +57,7 @@ namespace Calnorex.Xiaonei.API.DogPet
         public string FeedDog(Model.Dog dog)
         {
             // Only the owner's id goes into the request; the dog's own id is not sent.
-            String str = Acct.Visit("http://mapp.xiaonei.com/petdog/frienddoghandle.do?op=feed&friendid=" + dog.hostId + "&key=YOUR_APP_KEY");
-            return str;
+            return Acct.Visit("http://mapp.xiaonei.com/petdog/frienddoghandle.do?op=feed&friendid=" + dog.hostId + "&key=YOUR_APP_KEY");
         }
 
         /// <summary>
@@ -73,20 +72,20 @@ namespace Calnorex.Xiaonei.API.DogPet
                 StringBuilder sb = new StringBuilder();
                 foreach (Match m in mc)
                 {
-                    string v = m.Value;
-                    if (v.StartsWith(@"\u"))
+                    string token = m.Value;
+                    if (token.StartsWith(@"\u"))
                     {
-                        string w = v.Substring(2);
+                        string hex = token.Substring(2);
                         byte[] code = new byte[2];
-                        int a = Convert.ToInt32(w.Substring(0, 2), 16);
-                        int b = Convert.ToInt32(w.Substring(2), 16);
-                        code[0] = (byte)b;
-                        code[1] = (byte)a;
+                        int high = Convert.ToInt32(hex.Substring(0, 2), 16);
+                        int low = Convert.ToInt32(hex.Substring(2), 16);
+                        code[0] = (byte)low;
+                        code[1] = (byte)high;
                         sb.Append(Encoding.Unicode.GetString(code));
                     }
                     else
                     {
-                        sb.Append(v);
+                        sb.Append(token);
                     }
                 }
                 result = sb.ToString();
