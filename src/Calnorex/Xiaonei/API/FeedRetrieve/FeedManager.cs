@@ -37,7 +37,7 @@ namespace Calnorex.Xiaonei.API.FeedRetrieve
             if (!account.Online)
                 throw new InvalidOperationException("Invalid operation to get feed.Please Login.");
             
-            string html= account.Visit("http://home.xiaonei.com/feedretrieve.do",
+            string html= account.Visit(Global.URL_FEEDRETRIEVE,
                 string.Format("f={0}&host={1}", f, account.info.Hostid));
             
             HtmlAgilityPack.HtmlDocument doc = new HtmlAgilityPack.HtmlDocument();
@@ -58,8 +58,7 @@ namespace Calnorex.Xiaonei.API.FeedRetrieve
                 };
                 if (date != null)
                 {
-                    item.Date = DateTime.Parse(node.SelectSingleNode("descendant::span[@class='date']").
-                                                   InnerText);
+                    item.Date = DateTime.Parse(date.InnerText);
                 }
                 else
                 {

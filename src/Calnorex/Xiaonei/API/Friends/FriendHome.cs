@@ -20,12 +20,12 @@ namespace Calnorex.Xiaonei.API.Friends
             Info = p;
             this.account = account;
             FriendHomes = new List<FriendHome>();
-            SleepTime = 500;
+            SleepTime = Global.Visit_SPAN;
         }
 
         public string VisitHome()
         {
-            return account.Visit("http://www.xiaonei.com/profile.do?id=" + Info.Hostid);
+            return account.Visit(Global.URL_PROFILE + Info.Hostid);
         }
 
         public string LeaveMessage(string message, bool whisper)
@@ -38,7 +38,7 @@ namespace Calnorex.Xiaonei.API.Friends
                 if (!whisper)
                     data.Add("only_to_me", "0");
                 Thread.Sleep(SleepTime);
-                return account.Visit(content, "//form[@id='commentPostForm']", "http://www.xiaonei.com/gossip.do", data, "http://www.xiaonei.com/profile.do?id=" + Info.Hostid);
+                return account.Visit(content, "//form[@id='commentPostForm']", Global.URL_GOSSIP, data, Global.URL_PROFILE + Info.Hostid);
             }
             catch
             {
@@ -59,18 +59,16 @@ namespace Calnorex.Xiaonei.API.Friends
 
         public string Comfort(string comforttype)
         {
-            string content = account.Visit("http://friendsell.xiaonei.com/friendsell/comfort.do",
+            return account.Visit(Global.URL_BUYANDSELL_COMFORT,
                 string.Format("id={0}&comforttype={1}", Info.Hostid, comforttype),
-                "http://friendsell.xiaonei.com/friendsell/abuse.do");
-            return content;
+                Global.URL_BUYANDSELL_ABUSE);
         }
 
         public string Abuse(string paintype)
         {
-            string content = account.Visit("http://friendsell.xiaonei.com/friendsell/abuse.do",
+            return account.Visit(Global.URL_BUYANDSELL_ABUSE,
                 string.Format("id={0}&paintype={1}", Info.Hostid, paintype),
-                "http://friendsell.xiaonei.com/friendsell/comfort.do");
-            return content;
+                Global.URL_BUYANDSELL_COMFORT);
         }
 
         public void GetFriends()
@@ -80,7 +78,7 @@ namespace Calnorex.Xiaonei.API.Friends
 
         private void GetFriends(int page)
         {
-            string content = account.Visit("http://friend.xiaonei.com/GetFriendList.do" + string.Format("?id={0}&curpage={1}", Info.Hostid, page.ToString()));
+            string content = account.Visit(Global.URL_FRIENDS_OF_FRIEND + string.Format("?id={0}&curpage={1}", Info.Hostid, page.ToString()));
             HtmlDocument doc = new HtmlDocument();
             doc.LoadHtml(content);
             HtmlNodeCollection nodes = doc.DocumentNode.SelectNodes("//div[@class='info']");

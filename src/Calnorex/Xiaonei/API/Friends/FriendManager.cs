@@ -27,11 +27,11 @@ namespace Calnorex.Xiaonei.API.Friends
         /// <returns></returns>
         public CommonItem[] GetFriendPetIDs()
         {
-            string content = Acct.Visit("http://friendsell.xiaonei.com/friendsell/home.do");
-            HtmlDocument hd = new HtmlDocument();
-            hd.LoadHtml(content);
+            string content = Acct.Visit(Global.URL_BUYANDSELL_HOME);
+            HtmlDocument doc = new HtmlDocument();
+            doc.LoadHtml(content);
 
-            HtmlNode root = hd.DocumentNode.SelectSingleNode("//ul[@class='helotlist']");
+            HtmlNode root = doc.DocumentNode.SelectSingleNode("//ul[@class='helotlist']");
             if (root == null)
                 return new CommonItem[0];
             var selectedNodes = root.SelectNodes("descendant::a[@class='bold']") ?? new HtmlNodeCollection(root);
@@ -75,17 +75,15 @@ namespace Calnorex.Xiaonei.API.Friends
         public void GetFriends()
         {
             this.friends = new List<Friend>();
-            string str = Acct.Visit("http://gift.xiaonei.com/friendsSelector.do?p={\"init\":true,\"uid\":true,\"uhead\":false,\"uname\":true,\"group\":false,\"net\":false,\"param\":{}}");
+            string json = Acct.Visit(Global.URL_FRIENDS_JSON);
 
-            JObject obj = JObject.Parse(str);
+            JObject obj = JObject.Parse(json);
             foreach (JToken item in obj["candidate"])
             {
-                var idValue = item["id"];
-                var nameValue = item["name"];
                 friends.Add(new Friend
                 {
-                    Hostid = idValue.ToString(),
-                    Name = nameValue.ToString().Replace("\"", string.Empty)
+                    Hostid = item["id"].ToString(),
+                    Name = item["name"].ToString().Replace("\"", string.Empty)
                 });
             }
 
