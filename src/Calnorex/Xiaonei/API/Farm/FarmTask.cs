@@ -46,28 +46,28 @@ namespace Calnorex.Xiaonei.API.Farm
 
         protected override void InvokeMethod()
         {
-            FarmPlan frp =(FarmPlan) this.param;
+            FarmPlan plan =(FarmPlan) this.param;
 
             // The plot is the account's own, so it is harvested rather than scrounged.
-            if (frp.person.Hostid == fm.Acct.info.Hostid)
+            if (plan.person.Hostid == fm.Acct.info.Hostid)
             {
-                string farmlands = fm.RequestAction("farmlandstatus", "harvest", "ownerId=" + frp.person.Hostid + "&place=" + frp.place);
-                JObject JN = JObject.Parse(farmlands);
-                if (J2I(JN["harvest"]) > 0)
+                string content = fm.RequestAction("farmlandstatus", "harvest", "ownerId=" + plan.person.Hostid + "&place=" + plan.place);
+                JObject reply = JObject.Parse(content);
+                if (J2I(reply["harvest"]) > 0)
                 {
                     if (this.MessageUpdated != null)
-                        this.MessageUpdated(this, new CommonEventArgs<string>(string.Format("[计划任务] 从位置{0}上收获{1}个果实",frp.place,J2I(JN["harvest"]))));
+                        this.MessageUpdated(this, new CommonEventArgs<string>(string.Format("[计划任务] 从位置{0}上收获{1}个果实",plan.place,J2I(reply["harvest"]))));
                 }
                 return;
             }
             else
             {
-                string farmlands = fm.RequestAction("farmlandstatus", "scrounge", "ownerId=" + frp.person.Hostid + "&place=" + frp.place);
-                JObject JN = JObject.Parse(farmlands);
-                if (J2I(JN["harvest"]) > 0)
+                string content = fm.RequestAction("farmlandstatus", "scrounge", "ownerId=" + plan.person.Hostid + "&place=" + plan.place);
+                JObject reply = JObject.Parse(content);
+                if (J2I(reply["harvest"]) > 0)
                 {
                     if (this.MessageUpdated != null)
-                        this.MessageUpdated(this, new CommonEventArgs<string>(string.Format("[计划任务] 从{0}的位置{1}上偷取{2}个果实", frp.person.Name, frp.place,J2I(JN["harvest"] ) )));
+                        this.MessageUpdated(this, new CommonEventArgs<string>(string.Format("[计划任务] 从{0}的位置{1}上偷取{2}个果实", plan.person.Name, plan.place,J2I(reply["harvest"] ) )));
                 }
             }
         }

@@ -116,20 +116,20 @@ namespace Calnorex.Xiaonei.API.Model
             // id.
             if (FarmManager.ServerSeeds != null)
             {
-                Seed ChangSeed = FarmManager.ServerSeeds.FirstOrDefault(seed => seed.seedId == this.Seed);
-                if (ChangSeed == null)
+                Seed serverSeed = FarmManager.ServerSeeds.FirstOrDefault(seed => seed.seedId == this.Seed);
+                if (serverSeed == null)
                     this.SeedName = null;
                 else
-                    this.SeedName = ChangSeed.seedName;
+                    this.SeedName = serverSeed.seedName;
             }
             // If n is absent or holds something other than properties, the error is swallowed, and
             // any visitor array not yet assigned stays null.
             try
             {
-                var IsStolen = from p in o["n"] where J2I(((JProperty)p).Value) == 1 select ((JProperty)p).Name;
-                this.PersonsStolen = IsStolen.ToArray();
-                var IsHelped = from p in o["n"] where J2I(((JProperty)p).Value) == 0 select ((JProperty)p).Name;
-                this.PersonsHelped = IsHelped.ToArray();
+                var stolen = from p in o["n"] where J2I(((JProperty)p).Value) == 1 select ((JProperty)p).Name;
+                this.PersonsStolen = stolen.ToArray();
+                var helped = from p in o["n"] where J2I(((JProperty)p).Value) == 0 select ((JProperty)p).Name;
+                this.PersonsHelped = helped.ToArray();
             }
             catch
             {
@@ -141,17 +141,17 @@ namespace Calnorex.Xiaonei.API.Model
 
         public static List<FarmLandState> GetFarmStatus(JToken o)
         {
-            List<FarmLandState> TempList = new List<FarmLandState>();
+            List<FarmLandState> states = new List<FarmLandState>();
             // Position is the zero-based index in the array, so the third entry gets 2.
             byte index = 0;
 
             foreach (JToken jt in o["farmlandStatus"])
             {
-                FarmLandState temp = new FarmLandState(jt);
-                temp.Position = index++;
-                TempList.Add(temp);
+                FarmLandState state = new FarmLandState(jt);
+                state.Position = index++;
+                states.Add(state);
             }
-            return TempList;
+            return states;
         }
 
         /// <summary>
